@@ -1,0 +1,122 @@
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using System.Web.UI.HtmlControls;
+using WorkitemEventSubscriptionTool;
+using TeamAlertsLicenseProvider;
+using System.ComponentModel;
+using Microsoft.TeamFoundation.Client;
+using Microsoft.TeamFoundation.Server;
+using StringProtection;
+
+[LicenseProvider(typeof(TeamAlertsLicFileProvider))]
+public class MasterPage : System.Web.UI.MasterPage
+{
+    protected ContentPlaceHolder head;
+    protected ImageButton btnHome;
+    protected Label userInfolbl;
+    protected Label lblNestedPageTitle;
+    protected ContentPlaceHolder ContentPlaceHolder1;
+    protected HtmlInputHidden clientSideIsTFSAdmin;
+    protected HtmlInputHidden showTab;
+    protected HtmlInputHidden currentTab;
+    protected Label Label1;
+    protected Label LabelExpirationDay;
+    protected Label Label2;
+    protected HyperLink HpLRegistration;
+    protected HtmlForm form1;
+
+    public string clientIsPostbackID;
+
+    protected System.Web.Profile.DefaultProfile Profile
+    {
+        get
+        {
+            return (System.Web.Profile.DefaultProfile)this.Context.Profile;
+        }
+    }
+
+    protected ASP.global_asax ApplicationInstance
+    {
+        get
+        {
+            return (ASP.global_asax)this.Context.ApplicationInstance;
+        }
+    }
+
+    #region properties
+    /// <summary>
+    /// Client IDs are exposed so page scripts can find these hidden fields, whose IDs change when
+    /// the master page nests them.
+    /// </summary>
+    protected string CurrentTabID
+    {
+        get { return currentTab.ClientID; }
+    }
+
+    protected string clientSideIsTFSAdminID
+    {
+        get { return clientSideIsTFSAdmin.ClientID; }
+    }
+
+    protected string ShowTabID
+    {
+        get { return showTab.ClientID; }
+    }
+
+    protected TeamAlertsManager TFSManager
+    {
+        get
+        {
+            // Returns null when the session holds no manager yet, so callers must check for null
+            // before using it.
+            if (Session[StringDecoder.DecodeUtf8("oOuY+oXH")] != null)
+            {
+                return (TeamAlertsManager)Session[StringDecoder.DecodeUtf8("oOuY+oXH")];
+            }
+            else return null;
+        }
+        // Storing null clears the connection for this session.
+        set
+        {
+            Session[StringDecoder.DecodeUtf8("oOuY+oXH")] = value;
+        }
+    }
+    #endregion
+    /// <summary>
+    /// set server name and user identity
+    /// </summary>
+    private void FillTFSServerLabel()
+    {
+        //fill tfs server info
+        if (TFSManager != null && TFSManager.Server != null)
+        {
+            // Runs only when both the manager and its server exist, so the label keeps its markup
+            // text until a server is connected.
+            userInfolbl.Text = TFSManager.Server.AuthenticatedUserIdentity.AccountName + StringDecoder.DecodeUtf8("z508") + TFSManager.Server.Name;
+        }
+    }
+
+    /// <summary>
+    /// Reads the administrators group from the server on every call and checks each member in turn.
+    /// An empty group, or no matching member, gives false.
+    /// </summary>
+    private bool IsTFSAdministratorGroupUser(string authentication)
+    {
+        // get the admin group identity
+        Identity reqIdentity = TFSManager.GroupSecurity.ReadIdentityFromSource(SearchFactor.AdministrativeApplicationGroup, "");
+        // enumerate all members in it
+        foreach (string groupAccountName in reqIdentity.Members)
+        {
+            // Membership is read expanded, so the identity is looked up with its full group
+            // membership.
+            Identity groupIdentity = TFSManager.GroupSecurity.ReadIdentity(SearchFactor.Sid, groupAccountName, QueryMembership.Expanded);
+            // match the authentication
+            if (authentication == string.Concat(groupIdentity.Domain, StringDecoder.DecodeUtf8("mw=="), groupIdentity.AccountName))
+            {
+                return true;
+            }
+        }
+        return false;
+    }
+}
