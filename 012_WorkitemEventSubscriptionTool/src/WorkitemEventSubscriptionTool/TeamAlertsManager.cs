@@ -125,6 +125,94 @@ namespace WorkitemEventSubscriptionTool
         }
 
         /// <summary>
+        /// Get the members of a project: the people in its application groups
+        /// </summary>
+        /// <param name="projectId">Project that asks for</param>
+        /// <returns>List of members</returns>
+        public List<Identity> GetProjectMembersList(int projectId)
+        {
+            List<Identity> members = new List<Identity>();
+            foreach (Identity group in this.GetProjectGroupsNames(projectId))
+            {
+                foreach (Identity member in this.GetGroupMembers(group))
+                {
+                    if (!members.Exists(delegate(Identity m) { return m.Sid == member.Sid; }))
+                    {
+                        members.Add(member);
+                    }
+                }
+            }
+
+            return members;
+        }
+
+        /// <summary>
+        /// Get the people in a group, its nested groups expanded
+        /// </summary>
+        /// <param name="group">Group</param>
+        /// <returns>Array of people</returns>
+        private List<Identity> GetGroupMembers(Identity group)
+        {
+            List<Identity> members = new List<Identity>();
+            foreach (string sid in this.GroupSecurity.ReadIdentity(SearchFactor.Sid, group.Sid, QueryMembership.Expanded).Members)
+            {
+                Identity member = this.GroupSecurity.ReadIdentity(SearchFactor.Sid, sid, QueryMembership.None);
+                if (member != null && !member.SecurityGroup)
+                {
+                    members.Add(member);
+                }
+            }
+
+            return members;
+        }
+
+        /// <summary>
+        /// Get the e-mail addresses of the members of the selected project groups
+        /// </summary>
+        /// <param name="projectId">Project that asks for</param>
+        /// <param name="groups">Display names of the groups</param>
+        /// <returns>Addresses, each followed by a comma</returns>
+        public string GetSelectedGroupsEmails(int projectId, string[] groups)
+        {
+            string emails = string.Empty;
+            foreach (Identity group in this.GetProjectGroupsNames(projectId))
+            {
+                if (Array.IndexOf(groups, group.DisplayName) >= 0)
+                {
+                    foreach (Identity member in this.GetGroupMembers(group))
+                    {
+                        if (!string.IsNullOrEmpty(member.MailAddress))
+                        {
+                            emails += member.MailAddress + ",";
+                        }
+                    }
+                }
+            }
+
+            return emails;
+        }
+
+        /// <summary>
+        /// Get the e-mail addresses of the named project members
+        /// </summary>
+        /// <param name="projectId">Project that asks for</param>
+        /// <param name="names">Display names of the people</param>
+        /// <returns>Addresses, each followed by a comma</returns>
+        public string GetSelectedMembersEmails(int projectId, string[] names)
+        {
+            string emails = string.Empty;
+            foreach (Identity member in this.GetProjectMembersList(projectId))
+            {
+                if (Array.IndexOf(names, member.DisplayName) >= 0 && !string.IsNullOrEmpty(member.MailAddress))
+                {
+                    emails += member.MailAddress + ",";
+                }
+            }
+
+            return emails;
+        }
+
+        /// <summary>
         /// Sort groups by display name
         /// </summary>
         /// <param name="input">Array to sort</param>
