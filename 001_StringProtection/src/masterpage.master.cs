@@ -83,6 +83,21 @@ public class MasterPage : System.Web.UI.MasterPage
         }
     }
     #endregion
+    protected void Page_Load(object sender, System.EventArgs e)
+    {
+        FillTFSServerLabel();
+        Identity user = TFSManager.Server.AuthenticatedUserIdentity;
+        clientSideIsTFSAdmin.Value = IsTFSAdministratorGroupUser(user.Domain + StringDecoder.DecodeUtf8("mw==") + user.AccountName).ToString();
+        // The trial is checked on every request: its end date, or its end, shows, and the page's content stops with it.
+        bool trialValid = new TeamAlertsSecurityProvider.SecurityProvider().CheckOnRequestLicenseIsValid();
+        bool licensed = LicenseManager.IsValid(typeof(TeamAlertsSecurityProvider.SecurityProvider));
+        LabelExpirationDay.Text = DBAdapter.DBAdapter.Instance.GetSubs0().DateCreated.AddDays(30).ToShortDateString();
+        Label1.Visible = LabelExpirationDay.Visible = trialValid && !licensed;
+        Label2.Visible = !trialValid;
+        HpLRegistration.Visible = !licensed;
+        ContentPlaceHolder1.Visible = trialValid;
+    }
+
     /// <summary>
     /// set server name and user identity
     /// </summary>

@@ -178,11 +178,11 @@ public partial class Subscriptions : System.Web.UI.Page
         {
              selectedSubscriptions = GetSelectedSubscriptions(grdMySubscriptions);
         }
-        else if (((ImageButton)sender).ID == BtnDeleteProjectID)
+        else if (((ImageButton)sender).ID == btnDeleteProject.ID)
         {
              selectedSubscriptions = GetSelectedSubscriptions(grdProjectSubscriptions);
         }
-        else if (((ImageButton)sender).ID == BtnDeleteProjectUpperID)
+        else if (((ImageButton)sender).ID == btnDeleteProjectUpper.ID)
         {
              selectedSubscriptions = GetSelectedSubscriptions(grdProjectSubscriptions);
         }
@@ -202,7 +202,7 @@ public partial class Subscriptions : System.Web.UI.Page
             foreach (int id in selectedSubscriptions)
             {
                 TFSManager.EventService.UnsubscribeEvent(id);
-                DBAdapter.Instance.RemoveSubscriptionEmailGroup(id);
+                DBAdapter.DBAdapter.Instance.RemoveSubscriptionEmailGroup(id);
             }
             LoadSubscriptions();
         }
