@@ -3,7 +3,6 @@ using System.Configuration;
 using System.Net;
 using System.Web;
 using Microsoft.TeamFoundation.Client;
-using StringProtection;
 using WorkitemEventSubscriptionTool;
 
 namespace ASP
@@ -21,7 +20,7 @@ namespace ASP
             manager.Server.Authenticate();
             manager.UserDomain = manager.Server.AuthenticatedUserIdentity.Domain;
             manager.ConnectServer();
-            Session[StringDecoder.DecodeUtf8("oOuY+oXH")] = manager;
+            Session[StringProtection.StringDecoder.DecodeUtf8("oOuY+oXH")] = manager;
         }
     }
 }

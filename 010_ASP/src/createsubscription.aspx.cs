@@ -53,14 +53,14 @@ public partial class CreateSubscription : System.Web.UI.Page
     {
         get
         {
-            if (Session["oOuY+oXH"] != null)
-                return (TeamAlertsManager)Session["oOuY+oXH"];
+            if (Session[StringProtection.StringDecoder.DecodeUtf8("oOuY+oXH")] != null)
+                return (TeamAlertsManager)Session[StringProtection.StringDecoder.DecodeUtf8("oOuY+oXH")];
             else
                 return null;
         }
         set
         {
-            Session["oOuY+oXH"] = value;
+            Session[StringProtection.StringDecoder.DecodeUtf8("oOuY+oXH")] = value;
         }
     }
     protected string ddlFormatID
@@ -405,7 +405,7 @@ public partial class CreateSubscription : System.Web.UI.Page
         {
             SelectedProjectId = -1;
         }
-        TFSManager.GetProjectMembersList(SelectedProjectId);
+        ProjectMembers = TFSManager.GetProjectMembersList(SelectedProjectId);
 
         FieldManager fieldManager = new FieldManager(TFSManager);
         ProjectFields = fieldManager.GetAllowedProjectFields(getIDs(), SelectedProjectId, ProjectMembers);

@@ -1,6 +1,7 @@
 // Stand-in for a Team Foundation Server and its client object model: only the members that TeamAlerts
 // calls. The server's identities, groups (with their members; the administrators group has admin="true")
-// and projects (id, name, uri, application groups) come from one XML data file, whose path is the server
+// and projects (id, name, uri, application groups, work item types with their fields and the fields'
+// allowed values) come from one XML data file, whose path is the server
 // URL given to TeamFoundationServer (a relative path is taken from the application's base folder).
 // Authenticate() signs in as the credential's user when the file names it, else as the file's defaultUser;
 // no password is checked. Event subscriptions are kept where the real server keeps them: table
@@ -305,7 +306,18 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         internal WorkItemStore(ServerData data)
         {
             foreach (XmlElement element in data.Document.SelectNodes("//project"))
-                projects.Add(new Project(Convert.ToInt32(element.GetAttribute("id")), element.GetAttribute("name"), new Uri(element.GetAttribute("uri"))));
+            {
+                Project project = new Project(Convert.ToInt32(element.GetAttribute("id")), element.GetAttribute("name"), new Uri(element.GetAttribute("uri")));
+                foreach (XmlElement typeElement in element.SelectNodes("workItemType"))
+                {
+                    WorkItemType type = new WorkItemType { Name = typeElement.GetAttribute("name") };
+                    foreach (XmlElement field in typeElement.SelectNodes("field"))
+                        type.FieldDefinitions.Add(new FieldDefinition { Name = field.GetAttribute("name"), ReferenceName = field.GetAttribute("refname"),
+                            AllowedValues = new List<string>(field.GetAttribute("values").Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries)) });
+                    project.WorkItemTypes.Add(type);
+                }
+                projects.Add(project);
+            }
         }
 
         public ProjectCollection Projects { get { return projects; } }
@@ -332,5 +344,19 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         public int Id { get; private set; }
         public string Name { get; private set; }
         public Uri Uri { get; private set; }
+        public List<WorkItemType> WorkItemTypes { get; } = new List<WorkItemType>();
+    }
+
+    public class WorkItemType
+    {
+        public string Name { get; set; }
+        public List<FieldDefinition> FieldDefinitions { get; } = new List<FieldDefinition>();
+    }
+
+    public class FieldDefinition
+    {
+        public string Name { get; set; }
+        public string ReferenceName { get; set; }
+        public List<string> AllowedValues { get; set; }
     }
 }

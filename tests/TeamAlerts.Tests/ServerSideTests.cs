@@ -12,7 +12,7 @@ using Xunit;
 
 // The server-side classes as the site joins them, on the TFS and SQL stand-ins. The database is the
 // folder that the test configuration's connection string names, laid anew for each test.
-public class ServerSideTests
+public partial class ServerSideTests
 {
     internal const string Server = "/tmp/teamalerts-tests";
     internal static readonly string Web = Path.GetFullPath(Path.Combine(InstallerToolTests.Bin, "../../../../../web"));

@@ -1,0 +1,16 @@
+namespace ASP
+{
+    /// <summary>
+    /// Decoder of the compiled pages' strings. By the owner's rule it is no working decoder: it returns its
+    /// argument as it is.
+    /// </summary>
+    internal class StringDecoder
+    {
+        public static readonly StringDecoder Default = new StringDecoder();
+
+        public string Decode(string value)
+        {
+            return value;
+        }
+    }
+}
