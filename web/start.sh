@@ -21,7 +21,6 @@ http {
     server {
         listen 127.0.0.1:$PORT;
         root $SITE;
-        index Subscriptions.aspx;
         location / {
             include /etc/nginx/fastcgi_params;
             fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
