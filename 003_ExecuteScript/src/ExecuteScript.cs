@@ -82,7 +82,7 @@ namespace ExecuteScript
                     }
 
                     // Every ';' splits, including one inside a string literal; a trailing ';'
-                    // yields a final empty statement.
+                    // yields a final empty statement, which is skipped.
                     string[] sparts = def.Split(new char[] { ';' });
                     if (sparts.Length > 1)
                     {
@@ -90,6 +90,7 @@ namespace ExecuteScript
                         cmd.Transaction = transaction;
                         for (int i = 0; i < sparts.Length; i++)
                         {
+                            if (sparts[i].Length == 0) continue;
                             cmd.CommandText = sparts[i];
                             status--;
                             // Only the last statement's first column survives; a null result

@@ -95,6 +95,10 @@ public class InstallerToolTests
         // The second statement fails: the first is rolled back with it.
         Assert.Equal(-5, Run("ExecuteScript", server, "sa", "secret", "TfsIntegration", "/script:INSERT INTO t VALUES (1);SELECT nosuch FROM t"));
         Assert.Equal(1, Run("ExecuteScript", server, "sa", "secret", "TfsIntegration", "/script:SELECT count(*) FROM t", "/scalar"));
+
+        // A script ending with ';' runs and commits, its empty last statement skipped.
+        Assert.Equal(1, Run("ExecuteScript", server, "sa", "secret", "TfsIntegration", "/script:INSERT INTO t VALUES (2);"));
+        Assert.Equal(2, Run("ExecuteScript", server, "sa", "secret", "TfsIntegration", "/script:SELECT count(*) FROM t;", "/scalar"));
     }
 
     [Fact]
