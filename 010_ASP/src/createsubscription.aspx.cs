@@ -222,7 +222,7 @@ public partial class CreateSubscription : System.Web.UI.Page
             }
         }
 
-        if (bool.TryParse(Request.QueryString["ksNqImly8DcQ"], out adminMode))
+        if (bool.TryParse(Request.QueryString["ksNqImly8DcQ"], out adminMode) && adminMode)
         {
             Title = "o+IbT3EeNX/193eGmuvDDKyWT5BuR26lXnfKPAKotdA==";
         }
