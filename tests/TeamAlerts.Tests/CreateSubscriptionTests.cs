@@ -105,7 +105,7 @@ public partial class ServerSideTests
         GridView groups = Field<GridView>(page, "grdGroups"), fields = Field<GridView>(page, "grdFields");
         Assert.Equal(2, groups.Rows.Count);
         Assert.Equal(2, fields.Rows.Count);
-        groups.Rows[1].Cells[0].Controls.OfType<CheckBox>().First().Checked = true;
+        groups.Rows[0].Cells[0].Controls.OfType<CheckBox>().First().Checked = true;
         Field<TextBox>(page, "txtEmail").Text = "ops@example.org";
         page.GetType().GetProperty("GeneratedXPath", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(page, "\"PortfolioProject\" = 'Apollo'");
         // Last it redirects, and outside a request the page has no response to redirect.

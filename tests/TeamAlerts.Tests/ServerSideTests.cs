@@ -137,7 +137,7 @@ public partial class ServerSideTests
         Assert.Equal(2, manager.WorkItemStorage.Projects.Count);
 
         Identity[] groups = manager.GetProjectGroupsNames(1);
-        Assert.Equal(new[] { "[Apollo]\\Readers", "[Apollo]\\Contributors" }, Array.ConvertAll(groups, g => g.DisplayName));
+        Assert.Equal(new[] { "[Apollo]\\Contributors", "[Apollo]\\Readers" }, Array.ConvertAll(groups, g => g.DisplayName));
         Assert.Empty(manager.GetProjectGroupsNames(-1));
 
         Assert.Null(manager.GetSubscriptionTemplateByName("no such template"));

@@ -224,7 +224,7 @@ namespace WorkitemEventSubscriptionTool
                 for (int j = 0; j < input.Length; ++j)
                 {
                     string x = input[i].DisplayName;
-                    if (string.Compare(x, input[j].DisplayName) >= 0)
+                    if (string.Compare(x, input[j].DisplayName) < 0)
                     {
                         Identity temp = input[j];
                         input[j] = input[i];
