@@ -47,6 +47,7 @@ public class Service : System.Web.Services.WebService
             string[] projectGroups = groups.Split(',');
             string userName = tfsIdentityXml.Split(new char[] { ' ', '"', '<', '>', '=' }, StringSplitOptions.RemoveEmptyEntries)[2];
             TeamAlertsManager taManager = ConnectServer(Obfuscation.StringCipher.DecodeUtf8("gO7AY38="), Obfuscation.StringCipher.DecodeUtf8(""), Obfuscation.StringCipher.DecodeUtf8("g+NpYIHR"), userName);
+            if (taManager == null) return;
             string projectName = GetProjectName(eventData);
             int projectID = taManager.WorkItemStorage.Projects[projectName].Id;
 
@@ -155,15 +156,17 @@ public class Service : System.Web.Services.WebService
         }}
         addresssAll = addresses.ToArray();
 
-        SmtpClient client = new SmtpClient(ConfigurationManager.AppSettings[Obfuscation.StringCipher.DecodeUtf8("pl4qVREzCwEiZ34I")]);
-        if (!string.IsNullOrEmpty(ConfigurationManager.AppSettings[Obfuscation.StringCipher.DecodeUtf8("oA1ItpwTS5kfgouQ")]))
+        using (SmtpClient client = new SmtpClient(ConfigurationManager.AppSettings[Obfuscation.StringCipher.DecodeUtf8("pl4qVREzCwEiZ34I")]))
         {
-            client.Credentials = new NetworkCredential(ConfigurationManager.AppSettings[Obfuscation.StringCipher.DecodeUtf8("oA6VywUAHJk=")], ConfigurationManager.AppSettings[Obfuscation.StringCipher.DecodeUtf8("oA1ItpwTS5kfgouQ")]);
-        }
-        for (int i = 0; i < addresssAll.Length; i++)
-        {
-            MailMessage message = CreateMessage(new MailAddress(addresssAll[i]), eventData, eventXml);
-            client.Send(message);
+            if (!string.IsNullOrEmpty(ConfigurationManager.AppSettings[Obfuscation.StringCipher.DecodeUtf8("oA1ItpwTS5kfgouQ")]))
+            {
+                client.Credentials = new NetworkCredential(ConfigurationManager.AppSettings[Obfuscation.StringCipher.DecodeUtf8("oA6VywUAHJk=")], ConfigurationManager.AppSettings[Obfuscation.StringCipher.DecodeUtf8("oA1ItpwTS5kfgouQ")]);
+            }
+            for (int i = 0; i < addresssAll.Length; i++)
+            {
+                using (MailMessage message = CreateMessage(new MailAddress(addresssAll[i]), eventData, eventXml))
+                    client.Send(message);
+            }
         }
     }
     #endregion
