@@ -17,9 +17,7 @@ namespace CreateVirtualDir
 			string vDirName = args[0];
 			string physicalRoot = args[1];
 
-			int returnCode = CreateVDir(@"IIS://Localhost/W3SVC/1/Root", vDirName, physicalRoot);
-			
-			return returnCode;
+			return CreateVDir(@"IIS://Localhost/W3SVC/1/Root", vDirName, physicalRoot);
 		}
 
 		
@@ -31,7 +29,7 @@ namespace CreateVirtualDir
 			{
 				returnCode = -1;
 				DirectoryEntry root = new DirectoryEntry(metabasePath);
-				string schemaClassName = root.SchemaClassName.ToString();
+				string schemaClassName = root.SchemaClassName;
 
 				returnCode = -2;
 				DirectoryEntries vdirs = root.Children;
@@ -55,9 +53,8 @@ namespace CreateVirtualDir
 				newVDir.CommitChanges();
 				returnCode = 1;
 			}
-			catch(Exception e) 
+			catch(Exception) 
 			{
-				string jim = e.Message;
 			}
 
 			return returnCode;

@@ -19,9 +19,9 @@ namespace DeleteVirtualDir
             {
                 return 0;
             }
-            string SiteName = args[0];
+            string vDirName = args[0];
 
-            if(!DeleteVDir("IIS://Localhost/W3SVC/1/Root", SiteName))
+            if(!DeleteVDir("IIS://Localhost/W3SVC/1/Root", vDirName))
             {
                 return -1;
             }
@@ -36,7 +36,7 @@ namespace DeleteVirtualDir
             {
                 DirectoryEntry rootDir = new DirectoryEntry(metabasePath);
 
-                string className = rootDir.SchemaClassName.ToString();
+                string className = rootDir.SchemaClassName;
 
                 DirectoryEntries parentColl = rootDir.Children;
 

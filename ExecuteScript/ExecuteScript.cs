@@ -15,19 +15,19 @@ namespace ExecuteScript
         static int Main(string[] args)
         {
             int status = 0;
-            int serror = 0;
+            int scalar = 0;
             bool isScalar = false;
             try
             {
                 if (args.Length < 5) throw new Exception("No valid arguments");
                 status = -1;
                 string[] parts = args[4].Split(':');
-                string def = "";
+                string script = "";
                 if (parts.Length > 1 && (parts[0] == "/script" || parts[0] == "-script"))
                 {
                     // Skips the eight characters of "/script:" or "-script:", keeping any later
                     // colons in the inline script.
-                    def = args[4].Substring(8);
+                    script = args[4].Substring(8);
                 }
                 else
                 {
@@ -35,11 +35,7 @@ namespace ExecuteScript
                     try
                     {
                         file = new StreamReader(args[4]);
-                        def = file.ReadToEnd();
-                    }
-                    catch (Exception)
-                    {
-                        throw;
+                        script = file.ReadToEnd();
                     }
                     finally
                     {
@@ -73,38 +69,38 @@ namespace ExecuteScript
                     {
                         // Splitting on both '=' and space means a value containing a space yields
                         // more than two parts and the argument is skipped.
-                        string[] sarg = args[i].Split(new char[] { '=', ' ' });
-                        if (sarg.Length != 2) continue;
+                        string[] nameValue = args[i].Split(new char[] { '=', ' ' });
+                        if (nameValue.Length != 2) continue;
                         // Plain text replacement, applied in argument order, so a name also
                         // matches inside longer words and earlier values can be rewritten by later
                         // arguments.
-                        def = def.Replace(sarg[0], sarg[1]);
+                        script = script.Replace(nameValue[0], nameValue[1]);
                     }
 
                     // Every ';' splits, including one inside a string literal; a trailing ';'
                     // yields a final empty statement, which is skipped.
-                    string[] sparts = def.Split(new char[] { ';' });
-                    if (sparts.Length > 1)
+                    string[] statements = script.Split(new char[] { ';' });
+                    if (statements.Length > 1)
                     {
                         transaction = cmd.Connection.BeginTransaction();
                         cmd.Transaction = transaction;
-                        for (int i = 0; i < sparts.Length; i++)
+                        for (int i = 0; i < statements.Length; i++)
                         {
-                            if (sparts[i].Length == 0) continue;
-                            cmd.CommandText = sparts[i];
+                            if (statements[i].Length == 0) continue;
+                            cmd.CommandText = statements[i];
                             status--;
                             // Only the last statement's first column survives; a null result
                             // converts to 0.
-                            serror = Convert.ToInt32(cmd.ExecuteScalar());
+                            scalar = Convert.ToInt32(cmd.ExecuteScalar());
                         }
 
                         transaction.Commit();
                     }
                     else
                     {
-                        cmd.CommandText = sparts[0];
+                        cmd.CommandText = statements[0];
                         status--;
-                        serror = Convert.ToInt32(cmd.ExecuteScalar());
+                        scalar = Convert.ToInt32(cmd.ExecuteScalar());
                     }
 
                     status = 1;
@@ -127,8 +123,8 @@ namespace ExecuteScript
 
             if (isScalar && status == 1)
             {
-                Console.WriteLine("returned {0}", serror);
-                return serror;
+                Console.WriteLine("returned {0}", scalar);
+                return scalar;
             }
             else
             {

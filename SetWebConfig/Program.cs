@@ -23,10 +23,10 @@ namespace SetWebConfig
 
 				Configuration config = WebConfigurationManager.OpenWebConfiguration(webConfigPath);
 
-				ConnectionStringsSection connStringSectionList = (ConnectionStringsSection)config.ConnectionStrings;
+				ConnectionStringsSection connectionStringsSection = config.ConnectionStrings;
 				// The named connection string must already exist in the file; this only replaces
 				// its value.
-				connStringSectionList.ConnectionStrings["TfsIntegrationConnectionString"].ConnectionString =
+				connectionStringsSection.ConnectionStrings["TfsIntegrationConnectionString"].ConnectionString =
 					string.Format("Data Source={0};Initial Catalog=TfsIntegration;Integrated Security=True",
 					sqlServerName);
 
@@ -43,8 +43,7 @@ namespace SetWebConfig
 
                     // Each key must already exist in appSettings, because a missing key yields
                     // null here and the assignment then throws before saving.
-                    KeyValueConfigurationElement keyValue = null;
-                    keyValue = appSettingsSection.Settings["MailAddressFrom"];
+                    KeyValueConfigurationElement keyValue = appSettingsSection.Settings["MailAddressFrom"];
                     keyValue.Value = fromAddress;
                     keyValue = appSettingsSection.Settings["SMTPServer"];
                     keyValue.Value = smtpServer;
