@@ -43,8 +43,7 @@ public class Service : System.Web.Services.WebService
 
         if (security.SubsNIsValid(subs.DateCreated, curs))
         {
-            string groups = curs.ProjectUserGroups;
-            string[] projectGroups = groups.Split(',');
+            string[] projectGroups = curs.ProjectUserGroups.Split(',');
             string userName = tfsIdentityXml.Split(new char[] { ' ', '"', '<', '>', '=' }, StringSplitOptions.RemoveEmptyEntries)[2];
             TeamAlertsManager taManager = ConnectServer(Obfuscation.StringCipher.DecodeUtf8("gO7AY38="), Obfuscation.StringCipher.DecodeUtf8(""), Obfuscation.StringCipher.DecodeUtf8("g+NpYIHR"), userName);
             if (taManager == null) return;
@@ -52,8 +51,7 @@ public class Service : System.Web.Services.WebService
             int projectID = taManager.WorkItemStorage.Projects[projectName].Id;
 
             //通知团队中选择的成员组
-            string emailAddress = string.Empty;
-            emailAddress = taManager.GetSelectedGroupsEmails(projectID, projectGroups);
+            string emailAddress = taManager.GetSelectedGroupsEmails(projectID, projectGroups);
 
             //通知配置中的团队成员
             string emailAddress2 = string.Empty;
@@ -85,8 +83,8 @@ public class Service : System.Web.Services.WebService
         TeamFoundationServer serverObject = null;
         try
         {
-            var nc = new NetworkCredential(userName, password, domain);
-            serverObject = new TeamFoundationServer(serverName, nc);
+            var credential = new NetworkCredential(userName, password, domain);
+            serverObject = new TeamFoundationServer(serverName, credential);
             serverObject.Authenticate();
         }
         catch (Exception)
@@ -109,9 +107,8 @@ public class Service : System.Web.Services.WebService
     /// <returns></returns>
     private string GetMessageBody(string eventXml)
     {
-        System.Xml.Xsl.XslCompiledTransform xslt = new System.Xml.Xsl.XslCompiledTransform();
-        Server.MapPath((ConfigurationManager.AppSettings[Obfuscation.StringCipher.DecodeUtf8("EuoSER0zBSNrdiRrbwYUHDBshQIttc9L")]));
-        xslt.Load(Server.MapPath((ConfigurationManager.AppSettings[Obfuscation.StringCipher.DecodeUtf8("EuoSER0zBSNrdiRrbwYUHDBshQIttc9L")])));
+        XslCompiledTransform xslt = new XslCompiledTransform();
+        xslt.Load(Server.MapPath(ConfigurationManager.AppSettings[Obfuscation.StringCipher.DecodeUtf8("EuoSER0zBSNrdiRrbwYUHDBshQIttc9L")]));
         XPathDocument xmlDoc = new XPathDocument(XmlReader.Create(new StringReader(eventXml), new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null }));
         MemoryStream outputStream = new MemoryStream();
         xslt.Transform(xmlDoc, new XmlTextWriter(outputStream, Encoding.UTF8));
@@ -145,16 +142,16 @@ public class Service : System.Web.Services.WebService
     private void SendMail(string toString, XmlElement eventData, string eventXml)
     {
 
-        string[] addresssAll = toString.Split(new char[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries);
-        Dictionary<string, int> addresss = new Dictionary<string, int>();
+        string[] allAddresses = toString.Split(new char[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries);
+        Dictionary<string, int> knownAddresses = new Dictionary<string, int>();
         List<string> addresses = new List<string>(); 
-        for(int index=0;index<addresssAll.Length;index++) {
-        if (!addresss.ContainsKey(addresssAll[index]))
+        for(int index=0;index<allAddresses.Length;index++) {
+        if (!knownAddresses.ContainsKey(allAddresses[index]))
         {
-            addresss.Add(addresssAll[index], 0);
-            addresses.Add(addresssAll[index]);
+            knownAddresses.Add(allAddresses[index], 0);
+            addresses.Add(allAddresses[index]);
         }}
-        addresssAll = addresses.ToArray();
+        allAddresses = addresses.ToArray();
 
         using (SmtpClient client = new SmtpClient(ConfigurationManager.AppSettings[Obfuscation.StringCipher.DecodeUtf8("pl4qVREzCwEiZ34I")]))
         {
@@ -162,9 +159,9 @@ public class Service : System.Web.Services.WebService
             {
                 client.Credentials = new NetworkCredential(ConfigurationManager.AppSettings[Obfuscation.StringCipher.DecodeUtf8("oA6VywUAHJk=")], ConfigurationManager.AppSettings[Obfuscation.StringCipher.DecodeUtf8("oA1ItpwTS5kfgouQ")]);
             }
-            for (int i = 0; i < addresssAll.Length; i++)
+            for (int i = 0; i < allAddresses.Length; i++)
             {
-                using (MailMessage message = CreateMessage(new MailAddress(addresssAll[i]), eventData, eventXml))
+                using (MailMessage message = CreateMessage(new MailAddress(allAddresses[i]), eventData, eventXml))
                     client.Send(message);
             }
         }
@@ -208,7 +205,7 @@ public class Service : System.Web.Services.WebService
         XmlNode idNode = eventData.SelectSingleNode(Obfuscation.StringCipher.DecodeUtf8("sMzHFhLdlhWfZ1jARY9HFQYswQ7Vz3foXfintj5ODJ3h4FSv78CBXJXyWJRy1vZuseqrxMEIPubKmyq4LvY90Ue4L+pJGC47Zg=="));
         if (idNode != null)
         {
-            messageInfo[4] = eventData.SelectSingleNode(Obfuscation.StringCipher.DecodeUtf8("sMzHFhLdlhWfZ1jARY9HFQYswQ7Vz3foXfintj5ODJ3h4FSv78CBXJXyWJRy1vZuseqrxMEIPubKmyq4LvY90Ue4L+pJGC47Zg==")).InnerText;
+            messageInfo[4] = idNode.InnerText;
         }
         else
         {
@@ -220,7 +217,7 @@ public class Service : System.Web.Services.WebService
 
     private string GetNotifyWorkItemField(XmlElement eventData,string workItemField)
     {
-        string strRes = string.Empty;
+        string names = string.Empty;
         if (!string.IsNullOrEmpty(workItemField))
         {
             string[] workItemFields = workItemField.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
@@ -229,19 +226,19 @@ public class Service : System.Web.Services.WebService
                 XmlNode node = eventData.SelectSingleNode(string.Format(Obfuscation.StringCipher.DecodeUtf8("sMzHFhLdlhWfZ1jARY9HFQYswQ7Vz3foXfintj5ODJ3h4FSv78CBXJXyWJRyrj+cl61XAMdyweCWY14="), workItemFields[i]));
                 if (node != null)
                 {
-                    strRes = strRes + eventData.SelectSingleNode(string.Format(Obfuscation.StringCipher.DecodeUtf8("sMzHFhLdlhWfZ1jARY9HFQYswQ7Vz3foXfintj5ODJ3h4FSv78CBXJXyWJRyrj+cl61XAMdyweCWY14="), workItemFields[i])).InnerText + Obfuscation.StringCipher.DecodeUtf8("yw==");
+                    names = names + node.InnerText + Obfuscation.StringCipher.DecodeUtf8("yw==");
                 }
                 else
                 {
                     node = eventData.SelectSingleNode(string.Format(Obfuscation.StringCipher.DecodeUtf8("M8Blm/MVISZaa8mceJiC8IYJuvgc9HJZ3vgnE49oum310hDWkVGBusBOE00r/ISsZYMeTJ1zD7xlJ4="), workItemFields[i]));
                     if (node != null)
                     {
-                        strRes = strRes + eventData.SelectSingleNode(string.Format(Obfuscation.StringCipher.DecodeUtf8("M8Blm/MVISZaa8mceJiC8IYJuvgc9HJZ3vgnE49oum310hDWkVGBusBOE00r/ISsZYMeTJ1zD7xlJ4="), workItemFields[i])).InnerText + Obfuscation.StringCipher.DecodeUtf8("yw==");
+                        names = names + node.InnerText + Obfuscation.StringCipher.DecodeUtf8("yw==");
                     }
                 }
             }
         }
-        return strRes;
+        return names;
     }
 
     //获取changegroup
