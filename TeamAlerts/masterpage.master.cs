@@ -119,15 +119,15 @@ public class MasterPage : System.Web.UI.MasterPage
     private bool IsTFSAdministratorGroupUser(string authentication)
     {
         // get the admin group identity
-        Identity reqIdentity = TFSManager.GroupSecurity.ReadIdentityFromSource(SearchFactor.AdministrativeApplicationGroup, "");
+        Identity adminGroup = TFSManager.GroupSecurity.ReadIdentityFromSource(SearchFactor.AdministrativeApplicationGroup, "");
         // enumerate all members in it
-        foreach (string groupAccountName in reqIdentity.Members)
+        foreach (string memberSid in adminGroup.Members)
         {
             // Membership is read expanded, so the identity is looked up with its full group
             // membership.
-            Identity groupIdentity = TFSManager.GroupSecurity.ReadIdentity(SearchFactor.Sid, groupAccountName, QueryMembership.Expanded);
+            Identity memberIdentity = TFSManager.GroupSecurity.ReadIdentity(SearchFactor.Sid, memberSid, QueryMembership.Expanded);
             // match the authentication
-            if (authentication == string.Concat(groupIdentity.Domain, StringDecoder.DecodeUtf8("mw=="), groupIdentity.AccountName))
+            if (authentication == string.Concat(memberIdentity.Domain, StringDecoder.DecodeUtf8("mw=="), memberIdentity.AccountName))
             {
                 return true;
             }

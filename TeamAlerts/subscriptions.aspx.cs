@@ -1,7 +1,7 @@
 using System;
 using Microsoft.TeamFoundation;
 using Microsoft.TeamFoundation.Server;
-using System.Web.UI.WebControls;using System.Configuration;using System.IO;using System.Web.Profile;using System.Xml;
+using System.Web.UI.WebControls;
 using WorkitemEventSubscriptionTool;
 using Microsoft.TeamFoundation.Client;
 using TeamAlerts.Strings;
@@ -60,8 +60,8 @@ public partial class Subscriptions : System.Web.UI.Page
 
         if (userSubscriptions.Length == 0)
         {
-            DisableErrorMaskInUserSubscription();
-            CheckEditAndDelete();
+            HideBtnInUserSubscriptions();
+            DisableUpperBtnInUserSubscriptions();
             grdMySubscriptions.DataSource = null;
             grdMySubscriptions.DataBind();
         }
@@ -71,16 +71,16 @@ public partial class Subscriptions : System.Web.UI.Page
             grdMySubscriptions.DataBind();
         }
 
-        bool profilerPermission = CheckIsInGroup(userName);
+        bool isAdministrator = IsTFSAdministratorGroupUser(userName);
         
-        if (profilerPermission)
+        if (isAdministrator)
         {
             TFSManager.IsAdminSession = true;
             Subscription[] projectSubscriptions = TFSManager.EventService.EventSubscriptions(TFSManager.Server.AuthenticatedUserIdentity.Domain + string_constants.DecryptUtf8("m+EGCmvDeISKAV8="));
             if (projectSubscriptions.Length == 0)
             {
-                DisableBtnInProjectSubscriptions();
-                EnableBtnInProjectSubscriptions();
+                HideBtnInProjectSubscriptions();
+                DisableUpperBtnInProjectSubscriptions();
                 grdProjectSubscriptions.DataSource = null;
                 grdProjectSubscriptions.DataBind();
             }
@@ -92,11 +92,11 @@ public partial class Subscriptions : System.Web.UI.Page
         }
         else
         {
-            DisableErrorMaskInProjectSubscriptions();
+            HideProjectSubscriptions();
         }
     }
 
-    private bool CheckIsInGroup(string authentication)
+    private bool IsTFSAdministratorGroupUser(string authentication)
     {
         foreach (string member in TFSManager.GroupSecurity.ReadIdentityFromSource(SearchFactor.AdministrativeApplicationGroup, "").Members)
         {
@@ -110,7 +110,7 @@ public partial class Subscriptions : System.Web.UI.Page
     /// <summary>
     /// Hides all of the buttons and grids for project subscriptions
     /// </summary>
-    private void DisableErrorMaskInProjectSubscriptions()
+    private void HideProjectSubscriptions()
     {
         divProjectSubscriptions.Visible = false;
         grdProjectSubscriptions.Visible = false;
@@ -119,13 +119,13 @@ public partial class Subscriptions : System.Web.UI.Page
         btnEditProjectUpper.Visible = false;
         btnDeleteProjectUpper.Visible = false;
 
-        DisableBtnInProjectSubscriptions();
+        HideBtnInProjectSubscriptions();
     }
 
     /// <summary>
     /// Make buttons for project subscriptions invisible
     /// </summary>
-    private void DisableBtnInProjectSubscriptions()
+    private void HideBtnInProjectSubscriptions()
     {
         AddProjectSubscriptionControl.Visible = false;
         btnEditProject.Visible = false;
@@ -136,7 +136,7 @@ public partial class Subscriptions : System.Web.UI.Page
     /// <summary>
     /// Disable upper buttons for project subscriptions
     /// </summary>
-    private void EnableBtnInProjectSubscriptions()
+    private void DisableUpperBtnInProjectSubscriptions()
     {
         btnEditProjectUpper.Enabled = false;
         btnCopyProjectUpper.Enabled = false;
@@ -146,7 +146,7 @@ public partial class Subscriptions : System.Web.UI.Page
     /// <summary>
     /// Hide all button for user subscriptions
     /// </summary>
-    private void DisableErrorMaskInUserSubscription()
+    private void HideBtnInUserSubscriptions()
     {
         AddSubscriptionControl.Visible = false;
         btnEdit.Visible = false;
@@ -157,7 +157,7 @@ public partial class Subscriptions : System.Web.UI.Page
     /// <summary>
     /// Disable buttons for user subscriptions
     /// </summary>
-    private void CheckEditAndDelete()
+    private void DisableUpperBtnInUserSubscriptions()
     {
         btnEditUpper.Enabled = false;
         btnCopyUpper.Enabled = false;
