@@ -139,13 +139,12 @@ public partial class CreateSubscription : System.Web.UI.Page
             if (!IsPostBack)
             {
                 XPathParser parser = new XPathParser();
-                XPathParser.ParsedSubscription parsed = new XPathParser.ParsedSubscription();
 
                 XPathBuilderControl1.SubscriptionName = TFSManager.GetSubscriptionTitle(subscription.Tag);
                 string condition = subscription.ConditionString;
                 XPathBuilderControl1.CurrentXPath = condition;
                 GeneratedXPath = condition;
-                parsed = parser.Parse(condition);
+                XPathParser.ParsedSubscription parsed = parser.Parse(condition);
 
                 if (TFSManager.WorkItemStorage.Projects.Contains(parsed.Project))
                 {
@@ -242,7 +241,7 @@ public partial class CreateSubscription : System.Web.UI.Page
     }
     private void LoadProjectGroupsGrid()
     {
-        grdGroups.DataSource = TFSManager.GetProjectGroupsNames(SelectedProjectId);
+        grdGroups.DataSource = TFSManager.GetProjectGroups(SelectedProjectId);
         grdGroups.DataBind();
     }
     private void LoadProjectFieldsGrid()
@@ -250,7 +249,7 @@ public partial class CreateSubscription : System.Web.UI.Page
         if (ProjectFields.Count == 0)
         {
             FieldManager manager = new FieldManager(TFSManager);
-            ProjectFields = manager.GetAllowedProjectFields(getIDs(), SelectedProjectId, ProjectMembers);
+            ProjectFields = manager.GetAllowedProjectFields(GetProjectMemberEmails(), SelectedProjectId, ProjectMembers);
         }
         grdFields.DataSource = SortFields(ProjectFields.Keys.ToArray<string>());
         grdFields.DataBind();
@@ -261,10 +260,10 @@ public partial class CreateSubscription : System.Web.UI.Page
         if (ProjectFields.Count == 0)
         {
             FieldManager fieldManager = new FieldManager(TFSManager);
-            ProjectFields = fieldManager.GetAllowedProjectFields(getIDs(), SelectedProjectId, ProjectMembers);
+            ProjectFields = fieldManager.GetAllowedProjectFields(GetProjectMemberEmails(), SelectedProjectId, ProjectMembers);
         }
 
-        Dictionary<string, string> projectUsers = getIDs();
+        Dictionary<string, string> projectUsers = GetProjectMemberEmails();
 
         Dictionary<string, string> result = new Dictionary<string, string>();
         foreach (string field in ProjectFields[fieldName])
@@ -280,14 +279,13 @@ public partial class CreateSubscription : System.Web.UI.Page
         }
         return result;
     }
-    private string getEmailDLs()
+    private string GetRecipientEmails()
     {
-        string query = TFSManager.GetSelectedGroupsEmails(SelectedProjectId, GetSelectedGroups());
-        string _query = GetEmails();
-        string _txtEmail = txtEmail.Text.Replace("6rE=", "yxU=");
-        string _querybak = _txtEmail.TrimEnd(new char[] { ',', ' ' });
+        string groupEmails = TFSManager.GetSelectedGroupsEmails(SelectedProjectId, GetSelectedGroups());
+        string fieldEmails = GetEmails();
+        string typedEmails = txtEmail.Text.Replace("6rE=", "yxU=").TrimEnd(new char[] { ',', ' ' });
 
-        return RemoveDuplicates(query + _query + _querybak);
+        return RemoveDuplicates(groupEmails + fieldEmails + typedEmails);
     }
     //strip duplicate semicolon 
     private string RemoveDuplicates(string input)
@@ -308,7 +306,7 @@ public partial class CreateSubscription : System.Web.UI.Page
         return string.Join("yxU=", tokens.ToArray());
     }
 
-    private bool isValidEmail(string value)
+    private bool IsValidEmail(string value)
     {
         Regex regex = new Regex("");
         return regex.IsMatch(value);
@@ -355,9 +353,7 @@ public partial class CreateSubscription : System.Web.UI.Page
     [Ajax.AjaxMethod]
     public string[] GetEmailGroups(string subscriptionId)
     {
-       int _subscriptionId = Convert.ToInt32(subscriptionId);
-
-        SubscriptionEmailGroup record = DBAdapter.DBAdapter.Instance.GetSubscriptionEmailGroup(_subscriptionId);
+        SubscriptionEmailGroup record = DBAdapter.DBAdapter.Instance.GetSubscriptionEmailGroup(Convert.ToInt32(subscriptionId));
 
         if (record != null)
         {
@@ -374,9 +370,7 @@ public partial class CreateSubscription : System.Web.UI.Page
     [Ajax.AjaxMethod]
     public string GetWorkitemField(string subscriptionId)
     {
-        int _subscriptionId = Convert.ToInt32(subscriptionId);
-
-        SubscriptionEmailGroup record = DBAdapter.DBAdapter.Instance.GetSubscriptionEmailGroup(_subscriptionId);
+        SubscriptionEmailGroup record = DBAdapter.DBAdapter.Instance.GetSubscriptionEmailGroup(Convert.ToInt32(subscriptionId));
 
         if (record != null)
         {
@@ -387,8 +381,7 @@ public partial class CreateSubscription : System.Web.UI.Page
     }
     private DateTime GetNormalDate(DateTime date)
     {
-        DateTime dt = new DateTime(date.Year, date.Month, date.Day);
-        return dt;
+        return new DateTime(date.Year, date.Month, date.Day);
     }
     protected void GetGeneratedXPath(object sender, EventArgs e)
     {
@@ -408,7 +401,7 @@ public partial class CreateSubscription : System.Web.UI.Page
         ProjectMembers = TFSManager.GetProjectMembersList(SelectedProjectId);
 
         FieldManager fieldManager = new FieldManager(TFSManager);
-        ProjectFields = fieldManager.GetAllowedProjectFields(getIDs(), SelectedProjectId, ProjectMembers);
+        ProjectFields = fieldManager.GetAllowedProjectFields(GetProjectMemberEmails(), SelectedProjectId, ProjectMembers);
 
         LoadProjectGroupsGrid();
         LoadProjectFieldsGrid();

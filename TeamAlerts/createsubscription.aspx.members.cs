@@ -14,15 +14,15 @@ public partial class CreateSubscription
     /// <summary>
     /// The project members' e-mail addresses by name
     /// </summary>
-    private Dictionary<string, string> getIDs()
+    private Dictionary<string, string> GetProjectMemberEmails()
     {
-        Dictionary<string, string> ids = new Dictionary<string, string>();
+        Dictionary<string, string> emails = new Dictionary<string, string>();
         foreach (Identity member in ProjectMembers)
         {
-            if (!ids.ContainsKey(member.DisplayName))
-                ids.Add(member.DisplayName, member.MailAddress);
+            if (!emails.ContainsKey(member.DisplayName))
+                emails.Add(member.DisplayName, member.MailAddress);
         }
-        return ids;
+        return emails;
     }
 
     /// <summary>
@@ -80,7 +80,7 @@ public partial class CreateSubscription
     /// </summary>
     protected void btnSubscribe_Click(object sender, ImageClickEventArgs e)
     {
-        string address = getEmailDLs();
+        string address = GetRecipientEmails();
         DeliveryPreference preference = new DeliveryPreference();
         preference.Schedule = DeliverySchedule.Immediate;
         preference.Address = address;
@@ -89,7 +89,7 @@ public partial class CreateSubscription
             preference.Type = DeliveryType.Soap;
             preference.Address = txtServiceUrl.Text;
         }
-        else if (!isValidEmail(address))
+        else if (!IsValidEmail(address))
         {
             lblError.Visible = true;
             return;

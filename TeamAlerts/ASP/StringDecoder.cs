@@ -1,8 +1,7 @@
 namespace ASP
 {
     /// <summary>
-    /// Decoder of the compiled pages' strings. By the owner's rule it is no working decoder: it returns its
-    /// argument as it is.
+    /// Decoder of the compiled pages' strings: it returns its argument as it is.
     /// </summary>
     internal class StringDecoder
     {

@@ -195,11 +195,11 @@ namespace ASP {
             label.TemplateControl = this;
             label.ApplyStyleSheetSkin(this);
             label.ID = StringDecoder.Default.Decode("i9ewUH41+HGZ/Qya");
-            label.DataBinding += new EventHandler(__DataBinding__control20);
+            label.DataBinding += new EventHandler(BindGroupsNameLabel);
             return label;
         }
 
-        public void __DataBinding__control20(object sender, EventArgs e) {
+        public void BindGroupsNameLabel(object sender, EventArgs e) {
             Label label = (Label)sender;
             IDataItemContainer container = (IDataItemContainer)label.BindingContainer;
             label.Text = Convert.ToString(((Microsoft.TeamFoundation.Server.Identity)container.DataItem).DisplayName, CultureInfo.CurrentCulture);
@@ -309,15 +309,14 @@ namespace ASP {
             label.TemplateControl = this;
             label.ApplyStyleSheetSkin(this);
             label.ID = StringDecoder.Default.Decode("");
-            label.DataBinding += new EventHandler(__DataBinding__control34);
+            label.DataBinding += new EventHandler(BindFieldsNameLabel);
             return label;
         }
 
-        public void __DataBinding__control34(object sender, EventArgs e) {
+        public void BindFieldsNameLabel(object sender, EventArgs e) {
             Label label = (Label)sender;
             IDataItemContainer container = (IDataItemContainer)label.BindingContainer;
-            string text = container.DataItem.ToString();
-            label.Text = Convert.ToString(text, CultureInfo.CurrentCulture);
+            label.Text = container.DataItem.ToString();
         }
 
         private void BuildFieldsNameTemplate(Control container) {

@@ -27,11 +27,11 @@ namespace WorkitemEventSubscriptionTool
         /// <summary>
         /// Get the fields of a project that name people: each field with those of its allowed values that are project members
         /// </summary>
-        /// <param name="ids">Project members' addresses by name</param>
+        /// <param name="memberEmails">Project members' addresses by name</param>
         /// <param name="projectId">Project that asks for</param>
         /// <param name="members">Project members</param>
         /// <returns>Allowed members by field name; none for project -1</returns>
-        public Dictionary<string, string[]> GetAllowedProjectFields(Dictionary<string, string> ids, int projectId, List<Identity> members)
+        public Dictionary<string, string[]> GetAllowedProjectFields(Dictionary<string, string> memberEmails, int projectId, List<Identity> members)
         {
             Dictionary<string, string[]> fields = new Dictionary<string, string[]>();
             Project project = projectId == -1 ? null : this.manager.WorkItemStorage.Projects.GetById(projectId);
@@ -47,7 +47,7 @@ namespace WorkitemEventSubscriptionTool
                     List<string> people = new List<string>();
                     foreach (string value in field.AllowedValues)
                     {
-                        if (ids.ContainsKey(value) || members.Exists(delegate(Identity member) { return member.DisplayName == value; }))
+                        if (memberEmails.ContainsKey(value) || members.Exists(delegate(Identity member) { return member.DisplayName == value; }))
                         {
                             people.Add(value);
                         }

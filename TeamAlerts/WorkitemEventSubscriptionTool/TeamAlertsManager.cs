@@ -104,9 +104,9 @@ namespace WorkitemEventSubscriptionTool
         /// </summary>
         /// <param name="projectId">Project that asks for</param>
         /// <returns>Array of groups</returns>
-        public Identity[] GetProjectGroupsNames(int projectId)
+        public Identity[] GetProjectGroups(int projectId)
         {
-            Identity[] gList = new Identity[] { };
+            Identity[] groups = new Identity[] { };
 
             // Get TFS applications.
             // We don't need standard TFS groups to be included,
@@ -114,14 +114,14 @@ namespace WorkitemEventSubscriptionTool
 
             if (projectId != -1)
             {
-                Project srv = this.WorkItemStorage.Projects.GetById(projectId);
-                if (srv != null)
+                Project project = this.WorkItemStorage.Projects.GetById(projectId);
+                if (project != null)
                 {
-                    gList = this.GroupSecurity.ListApplicationGroups(srv.Uri.ToString());
+                    groups = this.GroupSecurity.ListApplicationGroups(project.Uri.ToString());
                 }
             }
 
-            return this.BubbleSort(gList);
+            return this.BubbleSort(groups);
         }
 
         /// <summary>
@@ -132,7 +132,7 @@ namespace WorkitemEventSubscriptionTool
         public List<Identity> GetProjectMembersList(int projectId)
         {
             List<Identity> members = new List<Identity>();
-            foreach (Identity group in this.GetProjectGroupsNames(projectId))
+            foreach (Identity group in this.GetProjectGroups(projectId))
             {
                 foreach (Identity member in this.GetGroupMembers(group))
                 {
@@ -175,7 +175,7 @@ namespace WorkitemEventSubscriptionTool
         public string GetSelectedGroupsEmails(int projectId, string[] groups)
         {
             string emails = string.Empty;
-            foreach (Identity group in this.GetProjectGroupsNames(projectId))
+            foreach (Identity group in this.GetProjectGroups(projectId))
             {
                 if (Array.IndexOf(groups, group.DisplayName) >= 0)
                 {
@@ -223,8 +223,7 @@ namespace WorkitemEventSubscriptionTool
             {
                 for (int j = 0; j < input.Length; ++j)
                 {
-                    string x = input[i].DisplayName;
-                    if (string.Compare(x, input[j].DisplayName) < 0)
+                    if (string.Compare(input[i].DisplayName, input[j].DisplayName) < 0)
                     {
                         Identity temp = input[j];
                         input[j] = input[i];

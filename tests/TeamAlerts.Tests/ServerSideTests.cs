@@ -136,9 +136,9 @@ public partial class ServerSideTests
         Assert.NotNull(manager.RegistrationEntry);
         Assert.Equal(2, manager.WorkItemStorage.Projects.Count);
 
-        Identity[] groups = manager.GetProjectGroupsNames(1);
+        Identity[] groups = manager.GetProjectGroups(1);
         Assert.Equal(new[] { "[Apollo]\\Contributors", "[Apollo]\\Readers" }, Array.ConvertAll(groups, g => g.DisplayName));
-        Assert.Empty(manager.GetProjectGroupsNames(-1));
+        Assert.Empty(manager.GetProjectGroups(-1));
 
         Assert.Null(manager.GetSubscriptionTemplateByName("no such template"));
         Assert.Equal("", manager.GetSubscriptionTitle(""));
